@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Reflection;
+
+namespace PG04Console
+{
+    class PGApp
+    {
+        protected static string name = "PowerGrid 0.4kV";
+        protected static string currentFileName = "";
+        /// <summary>
+        /// Holds the feeder being edited; Init replaces it with a fresh unnamed feeder built from
+        /// the same default arguments.
+        /// </summary>
+        public static PowerGrid currentPGInstance = new PowerGrid("Безымянный фидер", 240, 240, 240, 1, 0.2, 30);
+
+        public static void Init ()
+        {
+            currentPGInstance = new PowerGrid("Безымянный фидер", 240, 240, 240, 1, 0.2, 30);
+        }
+
+        public static string getName ()
+        {
+            return name;
+        }
+
+        public static void setCurrentFileName (string fileName)
+        {
+            currentFileName = fileName;
+        }
+
+        public static string getCurrentFileName ()
+        {
+            return currentFileName;
+        }
+
+        /// <summary>
+        /// CodeBase is a URI, so it is passed through Uri to get a local file-system directory
+        /// path.
+        /// </summary>
+        public static string getPath()
+        {
+            return new Uri(Path.GetDirectoryName(Assembly.GetExecutingAssembly().CodeBase)).LocalPath;
+        }
+
+    }
+}
