@@ -1,6 +1,6 @@
 using System;
 using MathNet.Numerics.LinearAlgebra;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 
 namespace PG04Console
 {

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.ComponentModel.Design.Serialization;
 using System.IO;
 using System.Linq;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 using System.Reflection;
 
 namespace PG04Console
@@ -460,7 +460,7 @@ namespace PG04Console
                     PGLoad load = cur;
                     double powerVal = Convert.ToDouble(load.getParamVal("power"));
                     if(powerVal == 0) powerVal = 0.000001;
-                    load.setParamVal("power", powerVal * totalLoadChange);
+                    load.setParamVal("power", powerVal * totalLoadChange, "PGLoad");
                 }
             }
 
@@ -473,7 +473,7 @@ namespace PG04Console
                 foreach (PGLoad cur in _pg.getLoads())
                 {
                     PGLoad load = cur;
-                    load.setParamVal("Kzap", totalKzapChange);
+                    load.setParamVal("Kzap", totalKzapChange, "PGLoad");
                 }
             }
 

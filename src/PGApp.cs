@@ -9,7 +9,8 @@ namespace PG04Console
         protected static string name = "PowerGrid 0.4kV";
         protected static string currentFileName = "";
         /// <summary>
-        /// Holds the feeder being edited; Init replaces it with a fresh unnamed feeder built from
+        /// Holds the grid that the whole run works on; loadFromFile replaces this reference instead
+        /// of filling the existing object. Init replaces it with a fresh unnamed feeder built from
         /// the same default arguments.
         /// </summary>
         public static PowerGrid currentPGInstance = new PowerGrid("Безымянный фидер", 240, 240, 240, 1, 0.2, 30);
