@@ -278,8 +278,8 @@ namespace PG04Console
                 // Zc = V^2*Kzap/P and Zr = V^2*Kzap/Q, with Q = P*tan(phi) and V taken from
                 // voltageA. For example, V = 220, P = 1 kW, Kzap = 1, cosfi = 0.8 gives Zc = 48.4
                 // and Zr ≈ 64.5.
-                double Zc = Math.Pow(_pg.getParamVal("voltageA", 0), 2) * Kzap / (powerPhase * 1000);
-                double Zr = Math.Pow(_pg.getParamVal("voltageA", 0), 2) * Kzap / (powerPhase * 1000 * (Math.Sqrt(1 - cosfi * cosfi)/cosfi));
+                double Zc = Math.Pow(_pg.getParamVal("voltageA", 0.0), 2) * Kzap / (powerPhase * 1000);
+                double Zr = Math.Pow(_pg.getParamVal("voltageA", 0.0), 2) * Kzap / (powerPhase * 1000 * (Math.Sqrt(1 - cosfi * cosfi)/cosfi));
 
                 // Zc and jZr are combined in parallel: Zc*Zr^2/(Zc^2+Zr^2) +
                 // j*Zc^2*Zr/(Zc^2+Zr^2). With the numbers above this gives about 31.0 + j23.2 ohm.

@@ -107,7 +107,7 @@ namespace PG04Console
                     case "string":
                         // Values are round-tripped through ToString before parsing, so parsing
                         // follows the current culture's number format.
-                        return _paramValues[paramName].ToString();
+                        return _paramValues[paramName]?.ToString();
 
 
 

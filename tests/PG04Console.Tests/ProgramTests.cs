@@ -82,6 +82,27 @@ namespace PG04Console.Tests
         }
 
         [Fact]
+        public void absentAttributesGive204NamingThem()
+        {
+            string text = sampleText().Replace("length=\"80\" ", "").Replace("totalDays=\"30\"", "");
+
+            JObject res = run(writeSchema(text));
+
+            Assert.Equal(204, (int)res["result_code"]);
+            Assert.NotEmpty(res["validation_errors"]["lines"]["1~1~2"]["length"]);
+            Assert.NotEmpty(res["validation_errors"]["powergrid"]["totalDays"]);
+        }
+
+        [Fact]
+        public void fractionalSourceVoltageComputes()
+        {
+            JObject res = run(writeSchema(sampleText().Replace("voltageA=\"230\"", "voltageA=\"230.5\"")));
+
+            Assert.Equal(100, (int)res["result_code"]);
+            Assert.Equal("230.167", (string)res["calc_data"]["powergrid"]["averageSourceVoltage"]);
+        }
+
+        [Fact]
         public void badCallsAreRefused()
         {
             string notXml = writeSchema("not a schema");
