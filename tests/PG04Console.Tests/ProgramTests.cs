@@ -15,9 +15,11 @@ namespace PG04Console.Tests
     /// </summary>
     public class ProgramTests
     {
+        static readonly string samplePath = Path.Combine(AppContext.BaseDirectory, "feeder.pgl");
+
         public static string sampleText()
         {
-            return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "feeder.pgl"));
+            return File.ReadAllText(samplePath);
         }
 
         public static string writeSchema(string text)
@@ -46,7 +48,7 @@ namespace PG04Console.Tests
         [Fact]
         public void sampleComputesLinesAndLoads()
         {
-            JObject res = run(writeSchema(sampleText()));
+            JObject res = run(samplePath);
 
             Assert.Equal(100, (int)res["result_code"]);
             JObject powergrid = (JObject)res["calc_data"]["powergrid"];
