@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 
 namespace PG04Console
 {
@@ -18,7 +19,7 @@ namespace PG04Console
         /// </summary>
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern int GetPrivateProfileString(string sSection, string sKey, string sDefault,
-                                                         string sString, int iSize, string sFile);
+                                                         StringBuilder sString, int iSize, string sFile);
 
         [DllImport("Kernel32.dll", CharSet = CharSet.Auto)]
         public static extern bool WritePrivateProfileString(string sSection, string sKey, string sString,

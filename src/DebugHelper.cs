@@ -24,13 +24,13 @@ namespace PG04Console
             string s = string.Empty;
             for (int i = 0; i < matrix.RowCount; i++) {
                 for (int j = 0; j < matrix.ColumnCount; j++) {
-                    // Rounding writes back into the caller's matrix, so printing with isRounding
-                    // set changes the data itself, not just the text.
+                    // Rounding changes only the printed text; the caller's matrix keeps its values.
+                    Complex cell = matrix[i, j];
                     if (isRounding)
-                        matrix[i, j] = new Complex(Math.Round(matrix[i, j].Real, DebugHelper.roundDigits), Math.Round(matrix[i, j].Imaginary, roundDigits));
+                        cell = new Complex(Math.Round(cell.Real, DebugHelper.roundDigits), Math.Round(cell.Imaginary, roundDigits));
                     // Every cell, including the last in a row, is followed by the delimiter, so
                     // each row ends with a trailing tab.
-                    s += DebugHelper.ComplexToString(matrix[i, j]) + DebugHelper.colsDelimiter;
+                    s += DebugHelper.ComplexToString(cell) + DebugHelper.colsDelimiter;
                 }
                 s += Environment.NewLine;
             }
@@ -43,9 +43,10 @@ namespace PG04Console
             string s = string.Empty;
             for (int i = 0; i < matrix.RowCount; i++) {
                 for (int j = 0; j < matrix.ColumnCount; j++) {
+                    double cell = matrix[i, j];
                     if (isRounding)
-                        matrix[i, j] = Math.Round(matrix[i, j], DebugHelper.roundDigits);
-                    s += matrix[i, j].ToString() + DebugHelper.colsDelimiter;
+                        cell = Math.Round(cell, DebugHelper.roundDigits);
+                    s += cell.ToString() + DebugHelper.colsDelimiter;
                 }
                 s += Environment.NewLine;
             }
@@ -57,9 +58,10 @@ namespace PG04Console
         {
             string s = string.Empty;
             for (int i = 0; i < vector.Count; i++) {
+                Complex item = vector[i];
                 if (isRounding)
-                    vector[i] = new Complex(Math.Round(vector[i].Real, DebugHelper.roundDigits), Math.Round(vector[i].Imaginary, roundDigits));
-                s += DebugHelper.ComplexToString(vector[i]) + Environment.NewLine;
+                    item = new Complex(Math.Round(item.Real, DebugHelper.roundDigits), Math.Round(item.Imaginary, roundDigits));
+                s += DebugHelper.ComplexToString(item) + Environment.NewLine;
 
             }
 
@@ -70,9 +72,10 @@ namespace PG04Console
         {
             string s = string.Empty;
             for (int i = 0; i < vector.Count; i++) {
+                double item = vector[i];
                 if (isRounding)
-                    vector[i] = Math.Round(vector[i], DebugHelper.roundDigits);
-                s += vector[i].ToString() + Environment.NewLine;
+                    item = Math.Round(item, DebugHelper.roundDigits);
+                s += item.ToString() + Environment.NewLine;
 
             }
 

@@ -281,9 +281,10 @@ namespace PG04Console
                 double Zc = Math.Pow(_pg.getParamVal("voltageA", 0.0), 2) * Kzap / (powerPhase * 1000);
                 double Zr = Math.Pow(_pg.getParamVal("voltageA", 0.0), 2) * Kzap / (powerPhase * 1000 * (Math.Sqrt(1 - cosfi * cosfi)/cosfi));
 
-                // Zc and jZr are combined in parallel: Zc*Zr^2/(Zc^2+Zr^2) +
-                // j*Zc^2*Zr/(Zc^2+Zr^2). With the numbers above this gives about 31.0 + j23.2 ohm.
-                vectorR[4 * (linesCount + 1) + loadsCount + i] = new Complex((Zc * Zr * Zr / (Zc * Zc + Zr * Zr)), (Zc * Zc * Zr / (Zc * Zc + Zr * Zr)));
+                // Zc and jZr are combined in parallel, 1/(1/Zc - j/Zr) = Zc*Zr^2/(Zc^2+Zr^2) +
+                // j*Zc^2*Zr/(Zc^2+Zr^2). With the numbers above this gives about 31.0 + j23.2 ohm;
+                // with cosfi = 1 Zr is infinite and the load is Zc alone.
+                vectorR[4 * (linesCount + 1) + loadsCount + i] = 1 / new Complex(1 / Zc, -1 / Zr);
             }
 
             for (int j = 0; j < 4; j++)
@@ -643,7 +644,7 @@ namespace PG04Console
         }
 
         /// <summary>
-        /// Per-branch line energy losses in kWh. The time factor here is K(K+2)/3, not Tay. Entries
+        /// Per-branch line energy losses in kWh, with the Tay time factor K(2K+1)/3. Entries
         /// 0..3 stay zero because the source branches have zero current weight only if their
         /// current is zero; callers use indices from 4.
         /// </summary>
@@ -657,7 +658,7 @@ namespace PG04Console
 
             for (int i = 0; i < 4 * (getLinesCount() + 1); i++)
             {
-                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * (S2 * (S2 + 2) / 3) * 0.001);
+                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * (S2 * (2 * S2 + 1) / 3) * 0.001);
             }
 
             return result;
@@ -843,7 +844,8 @@ namespace PG04Console
 
         /// <summary>
         /// Line energy losses per conductor in kWh: index 0..2 for phases A..C, 3 for neutral.
-        /// These are summed over all lines and use the K(K+2)/3 time factor.
+        /// These are summed over all lines and use the Tay time factor K(2K+1)/3, as
+        /// getLinesEnergyLoses does.
         /// </summary>
         public Vector<double> getP()
         {
@@ -860,7 +862,7 @@ namespace PG04Console
             double S2 = getGraphFillFactor();
 
             for(int j = 0; j < 4; j++)
-                vectorASumEnergyLoses[j] *= (24 * T * (S2 * (S2 + 2) / 3));
+                vectorASumEnergyLoses[j] *= (24 * T * (S2 * (2 * S2 + 1) / 3));
 
             return vectorASumEnergyLoses / 1000;   // кВт*ч для фазы => *3 = для системы
         }

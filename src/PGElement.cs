@@ -19,8 +19,7 @@ namespace PG04Console
 
         /// <summary>
         /// This base-class table is a separate, empty field from the subclasses' public ones, so
-        /// getParamVal and getAllParamNames see no declared types and treat every parameter as a
-        /// string.
+        /// getParamVal and getAllParamNames read the subclass's table by reflection instead.
         /// </summary>
         protected static Dictionary<string, string> _paramTypes = new Dictionary<string, string>();
         protected static Dictionary<string, string> _paramRuNames = new Dictionary<string, string>();
@@ -86,7 +85,7 @@ namespace PG04Console
                 try
                 {
                     // An undeclared parameter falls back to being read as a string.
-                    tParamType = _paramTypes[paramName];
+                    tParamType = ((Dictionary<string, string>)GetType().GetField("_paramTypes").GetValue(null))[paramName];
                 }
                 catch (KeyNotFoundException)
                 {
@@ -113,7 +112,7 @@ namespace PG04Console
 
                     case "int":
                         int parInt;
-                        bool resParInt = int.TryParse(_paramValues[paramName].ToString(), out parInt);
+                        bool resParInt = int.TryParse(_paramValues[paramName]?.ToString(), out parInt);
 
                         if (resParInt)
                         {
@@ -126,7 +125,7 @@ namespace PG04Console
 
                     case "bool":
                         bool parBool;
-                        bool resParBool = bool.TryParse(_paramValues[paramName].ToString(), out parBool);
+                        bool resParBool = bool.TryParse(_paramValues[paramName]?.ToString(), out parBool);
 
                         if (resParBool)
                         {
@@ -139,7 +138,7 @@ namespace PG04Console
 
                     case "double":
                         double parDouble;
-                        bool resParDouble = double.TryParse(_paramValues[paramName].ToString(), out parDouble);
+                        bool resParDouble = double.TryParse(_paramValues[paramName]?.ToString(), out parDouble);
 
                         if (resParDouble)
                         {
@@ -246,12 +245,12 @@ namespace PG04Console
             return res;
         }
 
-        public static List<string> getAllParamNames ()
+        public static List<string> getAllParamNames (string childClassName)
         {
             List<string> res = new List<string>();
+            Dictionary<string, string> paramTypes = (Dictionary<string, string>)Type.GetType("PG04Console." + childClassName).GetField("_paramTypes").GetValue(null);
 
-
-            foreach (KeyValuePair<string, string> entry in _paramTypes)
+            foreach (KeyValuePair<string, string> entry in paramTypes)
             {
                 res.Add(entry.Key);
             }

@@ -55,13 +55,14 @@ namespace PG04Console
         }
 
         /// <summary>
-        /// Copies each declared parameter through setParamVal, so a parameter absent from the
-        /// source arrives as null and the conversion throws.
+        /// Copies each declared parameter through setParamVal; a parameter absent from the
+        /// source, such as the id of a positionally built line, stays absent in the copy.
         /// </summary>
         public PGLine(PGLine pgline)
         {
             foreach (var pair in _paramTypes)
-                setParamVal(pair.Key, pgline.getParamVal(pair.Key), this.GetType().Name);
+                if (pgline.getParamVal(pair.Key) != null)
+                    setParamVal(pair.Key, pgline.getParamVal(pair.Key), this.GetType().Name);
         }
 
         public PGLine(XmlTextReader reader)
@@ -186,8 +187,8 @@ namespace PG04Console
 
             foreach (KeyValuePair<string, Object> entry in _paramValues)
             {
-                // A null value, such as a missing XML attribute, throws here.
-                str += "\t" + entry.Key + ": " + entry.Value.ToString() + Environment.NewLine;
+                // A null value, such as a missing XML attribute, prints as empty.
+                str += "\t" + entry.Key + ": " + entry.Value?.ToString() + Environment.NewLine;
             }
 
             str += "\t* * * * * * * * * *" + Environment.NewLine;

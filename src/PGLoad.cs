@@ -59,12 +59,14 @@ namespace PG04Console
         }
 
         /// <summary>
-        /// A parameter missing in the source comes back null and makes the typed conversion throw.
+        /// A parameter missing in the source, such as the id of a positionally built load, stays
+        /// missing in the copy.
         /// </summary>
         public PGLoad(PGLoad PGLoad)
         {
             foreach (var pair in _paramTypes)
-                setParamVal(pair.Key, PGLoad.getParamVal(pair.Key), this.GetType().Name);
+                if (PGLoad.getParamVal(pair.Key) != null)
+                    setParamVal(pair.Key, PGLoad.getParamVal(pair.Key), this.GetType().Name);
         }
 
 
@@ -122,8 +124,8 @@ namespace PG04Console
 
             foreach (KeyValuePair<string, Object> entry in _paramValues)
             {
-                // Throws if any stored value is null.
-                str += "\t" + entry.Key + ": " + entry.Value.ToString() + Environment.NewLine;
+                // A null stored value prints as empty.
+                str += "\t" + entry.Key + ": " + entry.Value?.ToString() + Environment.NewLine;
             }
 
              

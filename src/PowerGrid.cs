@@ -187,7 +187,7 @@ namespace PG04Console {
         /// </summary>
         public bool loadFromFile(string fileName) {
             PowerGrid tempPG = new PowerGrid();
-            XmlTextReader reader = new XmlTextReader(fileName);
+            using XmlTextReader reader = new XmlTextReader(fileName);
             // Turns off resolution of external entities and DTDs while reading.
             reader.XmlResolver = null;
             while (reader.Read()) {
@@ -249,7 +249,7 @@ namespace PG04Console {
         }
         /// <summary>
         /// Writes the same element and attribute names that loadFromFile reads back. A null
-        /// parameter value makes ToString throw here.
+        /// parameter value, such as an attribute absent from the loaded file, is written empty.
         /// </summary>
         public XmlDocument toXMLDocument() {
             string sType = "";
@@ -262,7 +262,7 @@ namespace PG04Console {
             // создаем атрибут
             foreach (KeyValuePair<string, dynamic> kvp in _paramValues) {
                 XmlAttribute attr = xdoc.CreateAttribute(kvp.Key);
-                attr.Value = kvp.Value.ToString();
+                attr.Value = kvp.Value?.ToString() ?? "";
                 // добавляем атрибут к корневому узлу
                 powerGridNode.Attributes.Append(attr);
             }
@@ -278,7 +278,7 @@ namespace PG04Console {
                 // создаем атрибут
                 foreach (KeyValuePair<string, dynamic> kvp in line.getParamValues()) {
                     XmlAttribute attr = xdoc.CreateAttribute(kvp.Key);
-                    attr.Value = kvp.Value.ToString();
+                    attr.Value = kvp.Value?.ToString() ?? "";
                     // добавляем атрибут к узлу линии
                     lineNode.Attributes.Append(attr);
                 }
@@ -294,7 +294,7 @@ namespace PG04Console {
                 // создаем атрибут
                 foreach (KeyValuePair<string, dynamic> kvp in load.getParamValues()) {
                     XmlAttribute attr = xdoc.CreateAttribute(kvp.Key);
-                    attr.Value = kvp.Value.ToString();
+                    attr.Value = kvp.Value?.ToString() ?? "";
                     // добавляем атрибут к узлу нагрузки
                     loadNode.Attributes.Append(attr);
                 }

@@ -67,6 +67,19 @@ namespace PG04Console.Tests
         }
 
         [Fact]
+        public void resistiveLoadAndUnnamedFeederCompute()
+        {
+            // cos(fi) = 1 у первой нагрузки, у сети нет имени
+            string text = sampleText().Replace("cosfi=\"0.95\"", "cosfi=\"1\"").Replace("name=\"Sample feeder\" ", "");
+
+            JObject res = run(writeSchema(text));
+
+            Assert.Equal(100, (int)res["result_code"]);
+            Assert.InRange((double)res["calc_data"]["loads"]["H1"]["voltage"], 150, 229.999);
+            Assert.Contains("id=\"H3\"", (string)res["success_data"]["pg_schema"]);
+        }
+
+        [Fact]
         public void invalidValuesGive204KeyedAsCheckData()
         {
             string text = sampleText().Replace("length=\"80\"", "length=\"abc\"")
