@@ -26,12 +26,11 @@ namespace PG04Console
                                                             string sFile);
 
         /// <summary>
-        /// Starts equal to its DEFAULT_VALUE constant, and the precision field likewise starts at
-        /// 3.
+        /// Each starts equal to its DEFAULT_VALUE constant.
         /// </summary>
-        public static bool confirmDeletingLine = false;
+        public static bool confirmDeletingLine = DEFAULT_VALUE_CONFIRM_DELETING_LINE;
             
-        public static int outputCalculationPrecisioin = 3;
+        public static int outputCalculationPrecision = DEFAULT_VALUE_OUTPUT_CALCULATION_PRECISION;
         
     }
 }

@@ -880,41 +880,41 @@ namespace PG04Console
             double voltageB = Convert.ToDouble(_pg.getParamVal("voltageB"));
             double voltageC = Convert.ToDouble(_pg.getParamVal("voltageC"));
 
-            calcResults.Add("averageSourceVoltage", Math.Round((voltageA + voltageB + voltageC) / 3, AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("averageSourceVoltage", Math.Round((voltageA + voltageB + voltageC) / 3, AppSettings.outputCalculationPrecision).ToString());
             calcResults.Add("loadsCount", getLoadsCount().ToString());
-            calcResults.Add("fiderConsumption", Math.Round(getWsis(), AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("loadsConsumption", Math.Round(getLoadsMaxActiveEnergy(), AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("fiderConsumption", Math.Round(getWsis(), AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("loadsConsumption", Math.Round(getLoadsMaxActiveEnergy(), AppSettings.outputCalculationPrecision).ToString());
 
             Vector<double> linesFullAmperage = getLinesFullAmperage();
             // Indices 0..3 of the current vector are the source branches, so these are the feeder
             // head currents.
-            calcResults.Add("sourceAmperageA", Math.Round(linesFullAmperage[0], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("sourceAmperageB", Math.Round(linesFullAmperage[1], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("sourceAmperageC", Math.Round(linesFullAmperage[2], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("sourceAmperageN", Math.Round(linesFullAmperage[3], AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("sourceAmperageA", Math.Round(linesFullAmperage[0], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("sourceAmperageB", Math.Round(linesFullAmperage[1], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("sourceAmperageC", Math.Round(linesFullAmperage[2], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("sourceAmperageN", Math.Round(linesFullAmperage[3], AppSettings.outputCalculationPrecision).ToString());
 
             KeyValuePair<string, double> maximumLinesVoltage = getMaximumLinesVoltage();
             KeyValuePair<string, double> minimumLinesVoltage = getMinimumLinesVoltage();
-            calcResults.Add("maximumLinesVoltage", Math.Round(maximumLinesVoltage.Value, AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("mimimumLinesVoltage", Math.Round(minimumLinesVoltage.Value, AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("maximumLinesVoltage", Math.Round(maximumLinesVoltage.Value, AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("mimimumLinesVoltage", Math.Round(minimumLinesVoltage.Value, AppSettings.outputCalculationPrecision).ToString());
 
             calcResults.Add("minimumVoltageNodeIndex", minimumLinesVoltage.Key);
 
-            calcResults.Add("totalLoadChange", Math.Round(Convert.ToDouble(_pg.getParamVal("totalLoadChange")), AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("totalKzapChange", Math.Round(Convert.ToDouble(_pg.getParamVal("totalKzapChange")), AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("totalLoadChange", Math.Round(Convert.ToDouble(_pg.getParamVal("totalLoadChange")), AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("totalKzapChange", Math.Round(Convert.ToDouble(_pg.getParamVal("totalKzapChange")), AppSettings.outputCalculationPrecision).ToString());
 
-            calcResults.Add("csf", Math.Round(getTotalPowerCoefficient(), AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("csf", Math.Round(getTotalPowerCoefficient(), AppSettings.outputCalculationPrecision).ToString());
 
             Vector<double> getPResult = getP();
-            calcResults.Add("losesSum", Math.Round(getPResult.Sum(), AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesA", Math.Round(getPResult[0], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesB", Math.Round(getPResult[1], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesC", Math.Round(getPResult[2], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesN", Math.Round(getPResult[3], AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesDescents", Math.Round(getDescentsEnergyLoses(), AppSettings.outputCalculationPrecisioin).ToString());
-            calcResults.Add("losesTotal", Math.Round(getActiveEnergyLoses(), AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("losesSum", Math.Round(getPResult.Sum(), AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesA", Math.Round(getPResult[0], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesB", Math.Round(getPResult[1], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesC", Math.Round(getPResult[2], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesN", Math.Round(getPResult[3], AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesDescents", Math.Round(getDescentsEnergyLoses(), AppSettings.outputCalculationPrecision).ToString());
+            calcResults.Add("losesTotal", Math.Round(getActiveEnergyLoses(), AppSettings.outputCalculationPrecision).ToString());
 
-            calcResults.Add("losesTotalPercentage", Math.Round(getActiveEnergyLosesPercentage(), AppSettings.outputCalculationPrecisioin).ToString());
+            calcResults.Add("losesTotalPercentage", Math.Round(getActiveEnergyLosesPercentage(), AppSettings.outputCalculationPrecision).ToString());
 
             return calcResults;
         }
