@@ -264,17 +264,17 @@ namespace PG04Console
                         // phase number.
                         for (int i = 0; i <= 3; i++) {
                             JObject lineLoses = new JObject();
-                            lineLoses["voltage"] = (double)Math.Round(line.getLoses(i).voltage, AppSettings.outputCalculationPrecision);
-                            lineLoses["amperage"] = (double)Math.Round(line.getLoses(i).amperage, AppSettings.outputCalculationPrecision);
-                            lineLoses["loses"] = (double)Math.Round(line.getLoses(i).loses, AppSettings.outputCalculationPrecision);
+                            lineLoses["voltage"] = Math.Round(line.getLoses(i).voltage, AppSettings.outputCalculationPrecision);
+                            lineLoses["amperage"] = Math.Round(line.getLoses(i).amperage, AppSettings.outputCalculationPrecision);
+                            lineLoses["loses"] = Math.Round(line.getLoses(i).loses, AppSettings.outputCalculationPrecision);
                             jResArgs["calc_data"]["lines"][line.getParamVal("id", "")][i.ToString()] = lineLoses;
                         }
                     }
                     foreach (var load in PGApp.currentPGInstance.getLoads()) {
                         jResArgs["calc_data"]["loads"][load.getParamVal("id", "")] = new JObject();
                         JObject loadLoses = new JObject();
-                        loadLoses["voltage"] = (double)Math.Round(load.getLoses().voltage, AppSettings.outputCalculationPrecision);
-                        loadLoses["amperage"] = (double)Math.Round(load.getLoses().amperage, AppSettings.outputCalculationPrecision);
+                        loadLoses["voltage"] = Math.Round(load.getLoses().voltage, AppSettings.outputCalculationPrecision);
+                        loadLoses["amperage"] = Math.Round(load.getLoses().amperage, AppSettings.outputCalculationPrecision);
                         jResArgs["calc_data"]["loads"][load.getParamVal("id", "")] = loadLoses;
                     }
                     // выводим объект с сообщением об успехе и кодом
