@@ -1,7 +1,6 @@
 using MathNet.Numerics.LinearAlgebra;
 using System;
 using System.Collections.Generic;
-using System.ComponentModel.Design.Serialization;
 using System.IO;
 using System.Linq;
 using Complex = System.Numerics.Complex;
@@ -168,7 +167,6 @@ namespace PG04Console
                     continue;
 
                 int phase = Convert.ToInt32(load.getParamVal("phase"));
-                int loadNodeNumber = nodes.FindIndex(x => x == load.getParamVal("node").ToString());
 
                 // The service drop runs from the consumer's phase conductor (0..2) at its node
                 // into the consumer's internal node.
@@ -291,7 +289,7 @@ namespace PG04Console
             {
                 // The source branches get a tiny non-zero resistance so that 1/Z in the
                 // conductivity matrix stays finite.
-                vectorR[j] = new Complex(0.000009999999747378752, 0);
+                vectorR[j] = new Complex(0.00001f, 0);
             }
 
             if (cache.ContainsKey(MethodInfo.GetCurrentMethod().Name))
@@ -456,9 +454,8 @@ namespace PG04Console
 
             if (totalLoadChange != 1)
             {
-                foreach (PGLoad cur in _pg.getLoads())
+                foreach (PGLoad load in _pg.getLoads())
                 {
-                    PGLoad load = cur;
                     double powerVal = Convert.ToDouble(load.getParamVal("power"));
                     if(powerVal == 0) powerVal = 0.000001;
                     load.setParamVal("power", powerVal * totalLoadChange, "PGLoad");
@@ -471,9 +468,8 @@ namespace PG04Console
             // its own.
             if (totalKzapChange != 0)
             {
-                foreach (PGLoad cur in _pg.getLoads())
+                foreach (PGLoad load in _pg.getLoads())
                 {
-                    PGLoad load = cur;
                     load.setParamVal("Kzap", totalKzapChange, "PGLoad");
                 }
             }
@@ -601,8 +597,7 @@ namespace PG04Console
                 full[i] = EDSVector[i] * Complex.Conjugate(linesAmperage[i]);
             }
 
-            Complex S = full.Sum();
-            return S;
+            return full.Sum();
         }
 
         /// <summary>
@@ -612,8 +607,7 @@ namespace PG04Console
         {
             Complex S = getSourcePower();
             double days = Convert.ToDouble(_pg.getParamVal("totalDays"));
-            double ans = Math.Abs(S.Real) * (24 * days * getTay() * 0.001);
-            return ans;
+            return Math.Abs(S.Real) * (24 * days * getTay() * 0.001);
         }
 
         /// <summary>
@@ -927,7 +921,7 @@ namespace PG04Console
             // Branch i belongs to line i/4 − 1 and conductor i%4. Index 4 is line 0, phase A.
             for (int i = 4; i < 4 * (getLinesCount() + 1); i++)
             {
-                int lineIndex = Convert.ToInt32(Math.Floor((double)(i / 4))) - 1;
+                int lineIndex = i / 4 - 1;
                 _pg.setLosesToLine(lineIndex, i % 4, new Phase(linesFullVoltage[i], linesFullAmperage[i], linesPowerLosesVector[i]));
             }
         }
