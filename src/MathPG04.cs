@@ -209,8 +209,9 @@ namespace PG04Console
         /// </summary>
         public Vector<Complex> getResistanceVector()
         {
-            // Multiplier on length/cross-section for the real part.
-            double S = 30;
+            // Conductor resistivity, Ohm*mm^2/km: the multiplier on length/cross-section for the
+            // real part.
+            double resistivity = 30;
 
             if (cache.ContainsKey(MethodInfo.GetCurrentMethod().Name))
                 return (Vector<Complex>)cache[MethodInfo.GetCurrentMethod().Name];
@@ -241,9 +242,9 @@ namespace PG04Console
                     // The final 0.001 factor scales the result. For example, L = 100, up = 50
                     // gives 30*100/50*0.001 = 0.06 ohm real.
                     if (j != 3)
-                        vectorR[4 * (i + 1) + j] = new Complex(S * ((L + 0.000001) / (up + 0.000001)), xp * L) * 0.001f;
+                        vectorR[4 * (i + 1) + j] = new Complex(resistivity * ((L + 0.000001) / (up + 0.000001)), xp * L) * 0.001f;
                     else
-                        vectorR[4 * (i + 1) + j] = new Complex(S * ((L + 0.000001) / (upn + 0.000001)), xp * L) * 0.001f;
+                        vectorR[4 * (i + 1) + j] = new Complex(resistivity * ((L + 0.000001) / (upn + 0.000001)), xp * L) * 0.001f;
                 }
             }
 
@@ -260,7 +261,7 @@ namespace PG04Console
 
                 // Service-drop impedance: the wire length is doubled (out and back), 5 is added to
                 // the length, and 1 is added to the real part before the 0.001 scaling.
-                vectorR[4 * (linesCount + 1) + i] = new Complex(S * (2 * l + 5) / (up + 0.000001) + 1, 0.3 * (2 * l + 5)) * 0.001f;
+                vectorR[4 * (linesCount + 1) + i] = new Complex(resistivity * (2 * l + 5) / (up + 0.000001) + 1, 0.3 * (2 * l + 5)) * 0.001f;
 
                 if(inputedLoadType == InputedLoadType.averageLoad)
                 {
@@ -645,14 +646,14 @@ namespace PG04Console
         public Vector<double> getLinesPowerLosesVector()
         {
             Vector<double> result = CreateVector.Dense<double>(4 * (getLinesCount() + 1), 0);
-            double S2 = getGraphFillFactor();
+            double graphFillFactor = getGraphFillFactor();
             double T_day = Convert.ToDouble(_pg.getParamVal("totalDays"));
             Vector<Complex> linesAmperage = getLinesAmperage();
             Vector<Complex> resistanceVector = getResistanceVector();
 
             for (int i = 0; i < 4 * (getLinesCount() + 1); i++)
             {
-                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * (S2 * (2 * S2 + 1) / 3) * 0.001);
+                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * (graphFillFactor * (2 * graphFillFactor + 1) / 3) * 0.001);
             }
 
             return result;
@@ -853,10 +854,10 @@ namespace PG04Console
             }
 
             double T = Convert.ToDouble(_pg.getParamVal("totalDays"));
-            double S2 = getGraphFillFactor();
+            double graphFillFactor = getGraphFillFactor();
 
             for(int j = 0; j < 4; j++)
-                vectorASumEnergyLoses[j] *= (24 * T * (S2 * (2 * S2 + 1) / 3));
+                vectorASumEnergyLoses[j] *= (24 * T * (graphFillFactor * (2 * graphFillFactor + 1) / 3));
 
             return vectorASumEnergyLoses / 1000;   // кВт*ч для фазы => *3 = для системы
         }
