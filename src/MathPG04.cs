@@ -640,8 +640,7 @@ namespace PG04Console
 
         /// <summary>
         /// Per-branch line energy losses in kWh, with the Tay time factor K(2K+1)/3. Entries
-        /// 0..3 stay zero because the source branches have zero current weight only if their
-        /// current is zero; callers use indices from 4.
+        /// 0..3 belong to the source branches; callers use indices from 4.
         /// </summary>
         public Vector<double> getLinesPowerLosesVector()
         {
