@@ -15,7 +15,11 @@ namespace PG04Console {
         /// Defaults for a schema built in code; values read from a file overwrite them, including
         /// with null when an attribute is absent.
         /// </summary>
-        protected const double defaultPhaseVoltage = 240; protected const double defaultTotalLoadChange = 1; protected const double defaultTotalKzapChange = 0.2; protected const double defaultTotalDays = 30; protected const string defaultName = "Безымянный фидер";
+        protected const double defaultPhaseVoltage = 240;
+        protected const double defaultTotalLoadChange = 1;
+        protected const double defaultTotalKzapChange = 0.2;
+        protected const double defaultTotalDays = 30;
+        protected const string defaultName = "Безымянный фидер";
         protected Dictionary<string, string> calcResults = new Dictionary<string, string>();
         protected List<PGLine> lines = new List<PGLine>();
         public List<PGLine> getLines() { return lines; }
@@ -252,10 +256,6 @@ namespace PG04Console {
         /// parameter value, such as an attribute absent from the loaded file, is written empty.
         /// </summary>
         public XmlDocument toXMLDocument() {
-            string sType = "";
-            string fullName = this.GetType().ToString();
-            if (fullName.IndexOf(".") > -1)
-                sType = fullName.Split('.')[1];
             XmlDocument xdoc = new XmlDocument();
             // создаем корневой узел
             XmlNode powerGridNode = xdoc.CreateElement("PowerGrid");
