@@ -13,11 +13,11 @@ namespace PG04Console
         /// of filling the existing object. Init replaces it with a fresh unnamed feeder built from
         /// the same default arguments.
         /// </summary>
-        public static PowerGrid currentPGInstance = new PowerGrid("Безымянный фидер", 240, 240, 240, 1, 0.2, 30);
+        public static PowerGrid currentPGInstance = new PowerGrid();
 
         public static void Init ()
         {
-            currentPGInstance = new PowerGrid("Безымянный фидер", 240, 240, 240, 1, 0.2, 30);
+            currentPGInstance = new PowerGrid();
         }
 
         public static string getName ()
