@@ -62,11 +62,11 @@ namespace PG04Console
         /// A parameter missing in the source, such as the id of a positionally built load, stays
         /// missing in the copy.
         /// </summary>
-        public PGLoad(PGLoad PGLoad)
+        public PGLoad(PGLoad pgload)
         {
             foreach (var pair in _paramTypes)
-                if (PGLoad.getParamVal(pair.Key) != null)
-                    setParamVal(pair.Key, PGLoad.getParamVal(pair.Key), this.GetType().Name);
+                if (pgload.getParamVal(pair.Key) != null)
+                    setParamVal(pair.Key, pgload.getParamVal(pair.Key), this.GetType().Name);
         }
 
 
