@@ -9,27 +9,21 @@ namespace PG04Console
         {
             int n;
 
-            bool isNumeric = int.TryParse(str, out n);
-
-            return isNumeric;
+            return int.TryParse(str, out n);
         }
 
         static public bool validateDouble (string str)
         {
             double n;
 
-            bool isNumeric = double.TryParse(str, out n);
-
-            return isNumeric;
+            return double.TryParse(str, out n);
         }
 
         static public bool validateBoolean(string str)
         {
             bool n;
 
-            bool isNumeric = bool.TryParse(str, out n);
-
-            return isNumeric;
+            return bool.TryParse(str, out n);
         }
     }
 }
