@@ -132,8 +132,6 @@ namespace PG04Console
             List<PGLine> lines = _pg.getLines();
             List<PGLoad> loads = _pg.getLoads();
 
-            int[,] z = new int[4 * (linesCount + 1) + 2 * loadsCount + 1, 2];
-
             for (int i = 0; i < linesCount; i++)
             {
                 PGLine line = lines[i];
@@ -149,9 +147,6 @@ namespace PG04Console
                 {
                     matrixM[4 * lineStartNodeIterator + j, 4 * (i + 1) + j] = 1;
                     matrixM[4 * lineFinishNodeIterator + j, 4 * (i + 1) + j] = -1;
-
-                    z[4 * (i + 1) + j, 0] = 4 * lineStartNodeIterator + j;
-                    z[4 * (i + 1) + j, 1] = 4 * lineFinishNodeIterator + j;
                 }
             }
 
