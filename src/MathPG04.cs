@@ -640,14 +640,14 @@ namespace PG04Console
         public Vector<double> getLinesPowerLosesVector()
         {
             Vector<double> result = CreateVector.Dense<double>(4 * (getLinesCount() + 1), 0);
-            double graphFillFactor = getGraphFillFactor();
+            double tay = getTay();
             double T_day = Convert.ToDouble(_pg.getParamVal("totalDays"));
             Vector<Complex> linesAmperage = getLinesAmperage();
             Vector<Complex> resistanceVector = getResistanceVector();
 
             for (int i = 0; i < 4 * (getLinesCount() + 1); i++)
             {
-                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * (graphFillFactor * (2 * graphFillFactor + 1) / 3) * 0.001);
+                result[i] = (Complex.Abs(linesAmperage[i]) * Complex.Abs(linesAmperage[i])) * resistanceVector[i].Real * (24 * T_day * tay * 0.001);
             }
 
             return result;
@@ -848,10 +848,10 @@ namespace PG04Console
             }
 
             double T = Convert.ToDouble(_pg.getParamVal("totalDays"));
-            double graphFillFactor = getGraphFillFactor();
+            double tay = getTay();
 
             for(int j = 0; j < 4; j++)
-                vectorASumEnergyLoses[j] *= (24 * T * (graphFillFactor * (2 * graphFillFactor + 1) / 3));
+                vectorASumEnergyLoses[j] *= (24 * T * tay);
 
             return vectorASumEnergyLoses / 1000;   // кВт*ч для фазы => *3 = для системы
         }
